@@ -1,0 +1,298 @@
+using System;
+using Midas;
+using System.ServiceModel;
+using System.Runtime.InteropServices;
+using KactusDiscovery;
+using KBpSolprBD.ServiceReference;
+
+namespace KBpSolprBD
+{
+    /// <summary>
+    /// COM entry point for the desktop application. Each call goes to the WCF channel, and every
+    /// failure surfaces to the caller as a COMException.
+    /// </summary>
+    [ComVisible(true), ClassInterface(ClassInterfaceType.AutoDual), Guid("52EA8C18-D50B-4244-860C-27E0E1F4BD55"), ProgId("KBpSolprBD.KBpSolpr")]
+	public class KBpSolpr : IKBpSolpr, Midas.IAppServer, IDisposable
+    {
+        IKBpSolprWCF com;
+        private object g_data_in;
+        private object g_data_out;
+        private string g_Txterror;
+        private string g_valueA;
+        private string g_valueB;
+
+        public KBpSolpr() { }
+
+        /// <summary>
+        /// Rebuilds the channel from the last endpoint values and replays the last login payload.
+        /// The service contract requires a session, so a new channel has to log in again before
+        /// use. Set_Appserver and ProgramLogin must have run once before this, or the replay has
+        /// nothing to send.
+        /// </summary>
+        private void InicializaServer()
+        {
+            Set_Appserver(this.g_valueA, this.g_valueB);
+            // A return code of 1 from the replayed login is treated as failure, and the text the
+            // server sent back becomes the COM error message.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+                throw new COMException(g_Txterror);
+        }
+
+        public void Set_Appserver(string valueA, string valueB)
+        {
+            this.g_valueA = valueA;
+            this.g_valueB = valueB;
+            // Replaces the channel reference without closing the one it held before.
+            this.com = new KactusDiscovery.ServiceWrapper<IKBpSolprWCF>(valueA, valueB).Channel;
+        }
+
+        private void OnChannelFaulted(object sender, EventArgs e) { }
+
+        /// <summary>
+        /// Shown in place of the exception text when a timeout, or in some methods a communication
+        /// failure, is reported to the user.
+        /// </summary>
+        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+
+        public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            try
+            {
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                // A null result is returned as DBNull, so the COM caller always receives a variant
+                // value.
+                return result == null ? DBNull.Value : result;
+            }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException) { InicializaServer(); object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); return result == null ? DBNull.Value : result; }
+            catch (TimeoutException) { InicializaServer(); object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); return result == null ? DBNull.Value : result; }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
+        }
+
+        public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
+        {
+            // Null text and DBNull parameters are normalised before they are sent. A single
+            // non-array value is wrapped into a one-element array because the contract takes
+            // object[].
+            if (CommandText == null)
+                CommandText = "";
+            if (Params is DBNull)
+                Params = "";
+            object[] parametros;
+            if (Params is object[] && !(Params is DBNull))
+                parametros = (object[])Params;
+            else
+            {
+                parametros = new object[1];
+                parametros[0] = Params;
+            }
+
+            try
+            {
+                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                // After a successful call, Params is handed back to the caller as an empty string
+                // rather than the array the server returned.
+                Params = "";
+                return result;
+            }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException) { InicializaServer(); var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData); Params = ""; return result; }
+            catch (TimeoutException) { InicializaServer(); var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData); Params = ""; return result; }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
+        }
+
+
+        public object AS_DataRequest(string ProviderName, object Data)
+        {
+            object[] paramIN;
+            // Anything other than DBNull must already be an object[], or the cast throws outside
+            // the try block. DBNull is sent as a single empty string.
+            if (!(Data is DBNull)) paramIN = (object[])Data; else { paramIN = new object[1]; paramIN[0] = ""; }
+            try { return com.AS_DataRequest(ProviderName, paramIN); }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_DataRequest(ProviderName, paramIN); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
+        }
+
+        public object AS_GetProviderNames()
+        {
+            try { return com.AS_GetProviderNames(); }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_GetProviderNames(); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
+        }
+
+
+        public object AS_GetParams(string ProviderName, ref object OwnerData)
+        {
+            try { return com.AS_GetParams(ProviderName, ref OwnerData); }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_GetParams(ProviderName, ref OwnerData); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
+        }
+
+        public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
+        {
+            try { return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException) { InicializaServer(); return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
+        }
+
+        /// <summary>
+        /// This call has no retry. Presumably a command that runs twice could apply its effect
+        /// twice, so a communication failure is reported instead of replayed.
+        /// </summary>
+        public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
+        {
+            try { com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData); }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
+        }
+
+        public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
+        {
+            try
+            {
+                // The payload is stored before the call so InicializaServer can replay the same
+                // login after a reconnect.
+                g_data_in = p_data_in;
+                object[] paramIN = (object[])p_data_in;
+                object[] paramOUT;
+                int result = com.ProgramLogin(paramIN, out paramOUT, out p_txtError);
+                p_data_out = paramOUT;
+                return result;
+            }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
+            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
+            catch (Exception ex) { throw new COMException(ex.Message); }
+        }
+
+        public int Generic(object pDataIN, out object pDataOUT)
+        {
+            object[] paramIN;
+            // DBNull becomes a one-element array holding an empty string. Any non-array value
+            // makes the cast throw outside the try block.
+            if (pDataIN is DBNull) { paramIN = new object[1]; paramIN[0] = ""; } else { paramIN = (object[])pDataIN; }
+
+            try
+            {
+                object[] paramOUT;
+                int result = com.Generic(paramIN, out paramOUT);
+                pDataOUT = paramOUT;
+                return result;
+            }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
+        }
+
+        public DateTime BuscarFechaServidor()
+        {
+            try
+            {
+                DateTime d = com.BuscarFechaServidor();
+                return d;
+            }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
+        }
+
+        public void ActualizarSalidas(string pStCodProg)
+        {
+            try { com.ActualizarSalidas(pStCodProg); }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
+
+        }
+
+        public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
+        {
+            try
+            {
+                object[] paramprog = (object[])pArrPrograma;
+                object[] paramOUT;
+                com.BuscarPathProgramaArreglo(paramprog, pStParams, pStTipUsua, pStCodUsua, out paramOUT);
+                pDataOUT = paramOUT;
+
+            }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
+        }
+
+        public int GenerarRMT(object pDataIN)
+        {
+            try
+            {
+                // The cast sits inside the try block, so a non-array argument is reported as
+                // InvalidCastException plus its message.
+                object[] paramIN = (object[])pDataIN;
+                int result = com.GenerarRMT(paramIN);
+                return result;
+            }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
+        }
+
+        public void AsignaEmpresa(object pDataIN)
+        {
+            try
+            {
+                object[] paramIN = (object[])pDataIN;
+                com.AsignaEmpresa(paramIN);
+            }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
+        }
+
+        public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
+        {
+            try
+            {
+                object[] paramIN = (object[])pDataIN;
+                object[] paramOUT;
+                int result = com.EjecutarSQL(paramIN, out paramOUT, out pStError);
+                pDataOUT = paramOUT;
+                return result;
+            }
+            catch (FaultException ex) { throw new COMException(ex.Message); }
+            catch (CommunicationException) { InicializaServer(); object[] paramIN = (object[])pDataIN; object[] paramOUT; int result = com.EjecutarSQL(paramIN, out paramOUT, out pStError); pDataOUT = paramOUT; return result; }
+            catch (TimeoutException) { InicializaServer(); object[] paramIN = (object[])pDataIN; object[] paramOUT; int result = com.EjecutarSQL(paramIN, out paramOUT, out pStError); pDataOUT = paramOUT; return result; }
+            catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
+        }
+
+        /// <summary>
+        /// A faulted channel must be aborted, because calling Close on it throws. Only the current
+        /// channel is closed; channels replaced by Set_Appserver are not.
+        /// </summary>
+        public void Dispose()
+        {
+            if (com != null)
+            {
+                IClientChannel channel = (IClientChannel)com;
+                if (channel.State == CommunicationState.Faulted)
+                    channel.Abort();
+                else
+                    channel.Close();
+            }
+        }
+    }
+}
