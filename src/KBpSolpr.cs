@@ -33,7 +33,7 @@ namespace KBpSolprBD
         {
             Set_Appserver(this.g_valueA, this.g_valueB);
             // A return code of 1 from the replayed login is treated as failure, and the text the
-            // server sent back becomes the COM error message.
+            // server sent back, or that of the communication failure, becomes the COM error message.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -42,7 +42,8 @@ namespace KBpSolprBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            // Replaces the channel reference without closing the one it held before.
+            // The channel being replaced is aborted, as it may be faulted.
+            if (this.com != null) ((IClientChannel)this.com).Abort();
             this.com = new KactusDiscovery.ServiceWrapper<IKBpSolprWCF>(valueA, valueB).Channel;
         }
 
@@ -64,8 +65,8 @@ namespace KBpSolprBD
                 return result == null ? DBNull.Value : result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); return result == null ? DBNull.Value : result; }
-            catch (TimeoutException) { InicializaServer(); object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData); return result == null ? DBNull.Value : result; }
+            catch (CommunicationException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + Message); }
+            catch (TimeoutException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
@@ -170,8 +171,8 @@ namespace KBpSolprBD
                 return result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
-            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
+            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 1; }
+            catch (TimeoutException ex) { p_data_out = 0; p_txtError = ex.Message; return 1; }
             catch (Exception ex) { throw new COMException(ex.Message); }
         }
 
@@ -274,14 +275,14 @@ namespace KBpSolprBD
                 return result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); object[] paramIN = (object[])pDataIN; object[] paramOUT; int result = com.EjecutarSQL(paramIN, out paramOUT, out pStError); pDataOUT = paramOUT; return result; }
-            catch (TimeoutException) { InicializaServer(); object[] paramIN = (object[])pDataIN; object[] paramOUT; int result = com.EjecutarSQL(paramIN, out paramOUT, out pStError); pDataOUT = paramOUT; return result; }
+            catch (CommunicationException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (TimeoutException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + "  " + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
 
         /// <summary>
-        /// A faulted channel must be aborted, because calling Close on it throws. Only the current
-        /// channel is closed; channels replaced by Set_Appserver are not.
+        /// A faulted channel must be aborted, because calling Close on it throws. Channels replaced
+        /// by Set_Appserver were aborted there.
         /// </summary>
         public void Dispose()
         {

@@ -186,12 +186,19 @@ namespace KBpSolprBD.Tests
             var ana = Conectar("ana", "x");
             Sql(kbp, "update usuarios set clave = 'y' where usuario = 'ana'");
             var otraSql = Conectar();
+            var aplicar = Conectar();
+            var login = Conectar();
             host.Abort();
             host = KBpSolprWCF.Abrir(Puerto, baseDatos);
 
             Assert.Equal("usuario\ndemo\n", Registros(kbp, "select usuario from usuarios where usuario = ?", new object[] { "demo" }));
+            Assert.Throws<COMException>(() => Sql(otraSql, "insert into salidas (programa) values (?)", "NOM01"));
             Assert.Equal("usuario\nana\n", Sql(otraSql, "select usuario from usuarios where usuario = ?", "ana")[0]);
-            object propietario = null, parametros = null;
+            object propietario = null, parametros = null, datos;
+            int errores;
+            string texto;
+            Assert.Throws<COMException>(() => aplicar.AS_ApplyUpdates("usuarios", "usuario\tclave\nluis\tx\n", -1, out errores, ref propietario));
+            Assert.Equal(1, login.ProgramLogin(new object[] { "demo", "demo" }, out datos, out texto));
             Assert.Throws<COMException>(() => ejecutar.AS_Execute("usuarios", "delete from salidas", ref parametros, ref propietario));
             Assert.Contains("Usuario o clave no válidos", Assert.Throws<COMException>(() => Registros(ana, "", DBNull.Value)).Message);
         }
