@@ -14,7 +14,7 @@ namespace KBpSolprBD
         /// Must be called before any other method, because it creates the channel that all the
         /// others use.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         System.DateTime BuscarFechaServidor();

@@ -14,12 +14,12 @@ namespace KBpSolprBD
     [ComVisible(true), ClassInterface(ClassInterfaceType.AutoDual), Guid("52EA8C18-D50B-4244-860C-27E0E1F4BD55"), ProgId("KBpSolprBD.KBpSolpr")]
 	public class KBpSolpr : IKBpSolpr, Midas.IAppServer, IDisposable
     {
-        IKBpSolprWCF com;
+        IKBpSolprWCF channel;
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_port;
 
         public KBpSolpr() { }
 
@@ -31,20 +31,20 @@ namespace KBpSolprBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(this.g_valueA, this.g_valueB);
+            Set_Appserver(this.g_server, this.g_port);
             // A return code of 1 from the replayed login is treated as failure, and the text the
             // server sent back, or that of the communication failure, becomes the COM error message.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_server = server;
+            this.g_port = port;
             // The channel being replaced is aborted, as it may be faulted.
-            if (this.com != null) ((IClientChannel)this.com).Abort();
-            this.com = new KactusDiscovery.ServiceWrapper<IKBpSolprWCF>(valueA, valueB).Channel;
+            if (this.channel != null) ((IClientChannel)this.channel).Abort();
+            this.channel = new KactusDiscovery.ServiceWrapper<IKBpSolprWCF>(server, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e) { }
@@ -53,20 +53,20 @@ namespace KBpSolprBD
         /// Shown in place of the exception text when a timeout, or in some methods a communication
         /// failure, is reported to the user.
         /// </summary>
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string TimeoutMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             try
             {
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull, so the COM caller always receives a variant
                 // value.
                 return result == null ? DBNull.Value : result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + Message); }
-            catch (TimeoutException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + Message); }
+            catch (CommunicationException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + TimeoutMessage); }
+            catch (TimeoutException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
@@ -90,15 +90,15 @@ namespace KBpSolprBD
 
             try
             {
-                var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                var result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 // After a successful call, Params is handed back to the caller as an empty string
                 // rather than the array the server returned.
                 Params = "";
                 return result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData); Params = ""; return result; }
-            catch (TimeoutException) { InicializaServer(); var result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData); Params = ""; return result; }
+            catch (CommunicationException) { InicializaServer(); var result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData); Params = ""; return result; }
+            catch (TimeoutException) { InicializaServer(); var result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData); Params = ""; return result; }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
@@ -109,38 +109,38 @@ namespace KBpSolprBD
             // Anything other than DBNull must already be an object[], or the cast throws outside
             // the try block. DBNull is sent as a single empty string.
             if (!(Data is DBNull)) paramIN = (object[])Data; else { paramIN = new object[1]; paramIN[0] = ""; }
-            try { return com.AS_DataRequest(ProviderName, paramIN); }
+            try { return channel.AS_DataRequest(ProviderName, paramIN); }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); return com.AS_DataRequest(ProviderName, paramIN); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (CommunicationException) { InicializaServer(); return channel.AS_DataRequest(ProviderName, paramIN); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
         public object AS_GetProviderNames()
         {
-            try { return com.AS_GetProviderNames(); }
+            try { return channel.AS_GetProviderNames(); }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); return com.AS_GetProviderNames(); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (CommunicationException) { InicializaServer(); return channel.AS_GetProviderNames(); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
-            try { return com.AS_GetParams(ProviderName, ref OwnerData); }
+            try { return channel.AS_GetParams(ProviderName, ref OwnerData); }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); return com.AS_GetParams(ProviderName, ref OwnerData); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (CommunicationException) { InicializaServer(); return channel.AS_GetParams(ProviderName, ref OwnerData); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            try { return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
+            try { return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException) { InicializaServer(); return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (CommunicationException) { InicializaServer(); return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
@@ -150,10 +150,10 @@ namespace KBpSolprBD
         /// </summary>
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
         {
-            try { com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData); }
+            try { channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData); }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
@@ -166,7 +166,7 @@ namespace KBpSolprBD
                 g_data_in = p_data_in;
                 object[] paramIN = (object[])p_data_in;
                 object[] paramOUT;
-                int result = com.ProgramLogin(paramIN, out paramOUT, out p_txtError);
+                int result = channel.ProgramLogin(paramIN, out paramOUT, out p_txtError);
                 p_data_out = paramOUT;
                 return result;
             }
@@ -186,13 +186,13 @@ namespace KBpSolprBD
             try
             {
                 object[] paramOUT;
-                int result = com.Generic(paramIN, out paramOUT);
+                int result = channel.Generic(paramIN, out paramOUT);
                 pDataOUT = paramOUT;
                 return result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + TimeoutMessage); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + ex.Message); }
         }
 
@@ -200,21 +200,21 @@ namespace KBpSolprBD
         {
             try
             {
-                DateTime d = com.BuscarFechaServidor();
+                DateTime d = channel.BuscarFechaServidor();
                 return d;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
 
         public void ActualizarSalidas(string pStCodProg)
         {
-            try { com.ActualizarSalidas(pStCodProg); }
+            try { channel.ActualizarSalidas(pStCodProg); }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
 
         }
@@ -225,13 +225,13 @@ namespace KBpSolprBD
             {
                 object[] paramprog = (object[])pArrPrograma;
                 object[] paramOUT;
-                com.BuscarPathProgramaArreglo(paramprog, pStParams, pStTipUsua, pStCodUsua, out paramOUT);
+                channel.BuscarPathProgramaArreglo(paramprog, pStParams, pStTipUsua, pStCodUsua, out paramOUT);
                 pDataOUT = paramOUT;
 
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
 
@@ -242,12 +242,12 @@ namespace KBpSolprBD
                 // The cast sits inside the try block, so a non-array argument is reported as
                 // InvalidCastException plus its message.
                 object[] paramIN = (object[])pDataIN;
-                int result = com.GenerarRMT(paramIN);
+                int result = channel.GenerarRMT(paramIN);
                 return result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
 
@@ -256,11 +256,11 @@ namespace KBpSolprBD
             try
             {
                 object[] paramIN = (object[])pDataIN;
-                com.AsignaEmpresa(paramIN);
+                channel.AsignaEmpresa(paramIN);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
 
@@ -270,13 +270,13 @@ namespace KBpSolprBD
             {
                 object[] paramIN = (object[])pDataIN;
                 object[] paramOUT;
-                int result = com.EjecutarSQL(paramIN, out paramOUT, out pStError);
+                int result = channel.EjecutarSQL(paramIN, out paramOUT, out pStError);
                 pDataOUT = paramOUT;
                 return result;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
-            catch (CommunicationException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + "  " + Message); }
+            catch (CommunicationException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
+            catch (TimeoutException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
 
@@ -286,13 +286,13 @@ namespace KBpSolprBD
         /// </summary>
         public void Dispose()
         {
-            if (com != null)
+            if (channel != null)
             {
-                IClientChannel channel = (IClientChannel)com;
-                if (channel.State == CommunicationState.Faulted)
-                    channel.Abort();
+                IClientChannel clientChannel = (IClientChannel)channel;
+                if (clientChannel.State == CommunicationState.Faulted)
+                    clientChannel.Abort();
                 else
-                    channel.Close();
+                    clientChannel.Close();
             }
         }
     }
