@@ -59,10 +59,9 @@ namespace KBpSolprBD
         {
             try
             {
-                object result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull, so the COM caller always receives a variant
                 // value.
-                return result == null ? DBNull.Value : result;
+                return channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { InicializaServer(); throw new COMException(ex.GetType().FullName + TimeoutMessage); }
@@ -80,13 +79,10 @@ namespace KBpSolprBD
             if (Params is DBNull)
                 Params = "";
             object[] parametros;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 parametros = (object[])Params;
             else
-            {
-                parametros = new object[1];
-                parametros[0] = Params;
-            }
+                parametros = new object[] { Params };
 
             try
             {
@@ -108,7 +104,7 @@ namespace KBpSolprBD
             object[] paramIN;
             // Anything other than DBNull must already be an object[], or the cast throws outside
             // the try block. DBNull is sent as a single empty string.
-            if (!(Data is DBNull)) paramIN = (object[])Data; else { paramIN = new object[1]; paramIN[0] = ""; }
+            if (!(Data is DBNull)) paramIN = (object[])Data; else paramIN = new object[] { "" };
             try { return channel.AS_DataRequest(ProviderName, paramIN); }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException) { InicializaServer(); return channel.AS_DataRequest(ProviderName, paramIN); }
@@ -164,9 +160,8 @@ namespace KBpSolprBD
                 // The payload is stored before the call so InicializaServer can replay the same
                 // login after a reconnect.
                 g_data_in = p_data_in;
-                object[] paramIN = (object[])p_data_in;
                 object[] paramOUT;
-                int result = channel.ProgramLogin(paramIN, out paramOUT, out p_txtError);
+                int result = channel.ProgramLogin((object[])p_data_in, out paramOUT, out p_txtError);
                 p_data_out = paramOUT;
                 return result;
             }
@@ -181,7 +176,7 @@ namespace KBpSolprBD
             object[] paramIN;
             // DBNull becomes a one-element array holding an empty string. Any non-array value
             // makes the cast throw outside the try block.
-            if (pDataIN is DBNull) { paramIN = new object[1]; paramIN[0] = ""; } else { paramIN = (object[])pDataIN; }
+            if (pDataIN is DBNull) paramIN = new object[] { "" }; else paramIN = (object[])pDataIN;
 
             try
             {
@@ -200,8 +195,7 @@ namespace KBpSolprBD
         {
             try
             {
-                DateTime d = channel.BuscarFechaServidor();
-                return d;
+                return channel.BuscarFechaServidor();
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
@@ -223,9 +217,8 @@ namespace KBpSolprBD
         {
             try
             {
-                object[] paramprog = (object[])pArrPrograma;
                 object[] paramOUT;
-                channel.BuscarPathProgramaArreglo(paramprog, pStParams, pStTipUsua, pStCodUsua, out paramOUT);
+                channel.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out paramOUT);
                 pDataOUT = paramOUT;
 
             }
@@ -241,9 +234,7 @@ namespace KBpSolprBD
             {
                 // The cast sits inside the try block, so a non-array argument is reported as
                 // InvalidCastException plus its message.
-                object[] paramIN = (object[])pDataIN;
-                int result = channel.GenerarRMT(paramIN);
-                return result;
+                return channel.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
@@ -255,8 +246,7 @@ namespace KBpSolprBD
         {
             try
             {
-                object[] paramIN = (object[])pDataIN;
-                channel.AsignaEmpresa(paramIN);
+                channel.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex) { throw new COMException(ex.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + TimeoutMessage); }
@@ -268,9 +258,8 @@ namespace KBpSolprBD
         {
             try
             {
-                object[] paramIN = (object[])pDataIN;
                 object[] paramOUT;
-                int result = channel.EjecutarSQL(paramIN, out paramOUT, out pStError);
+                int result = channel.EjecutarSQL((object[])pDataIN, out paramOUT, out pStError);
                 pDataOUT = paramOUT;
                 return result;
             }
